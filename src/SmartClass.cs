@@ -10,6 +10,8 @@ namespace Smart
 		public delegate void RILNOTIFYCALLBACK (uint dwCode, IntPtr lpData, uint cbData, uint dwParam);
 
 		public delegate void RILRESULTCALLBACK (uint dwCode, IntPtr hrCmdID, IntPtr lpData, uint cbData, uint dwParam);
+		// dwCode of a result that carries its data; any other result carries none.
+		const uint RIL_RESULT_OK = 1;
 		[DllImport ("ril.dll")]
 		static extern IntPtr RIL_Initialize (uint dwIndex,RILRESULTCALLBACK pfnResult,RILNOTIFYCALLBACK pfnNotify,uint dwNotificationClasses,uint dwParam, out IntPtr lphRil);
 
@@ -154,6 +156,13 @@ namespace Smart
 			// CellDataCallback.
 			ril_handle = RIL_GetCellTowerInfo (pointer);
 
+			// A negative code means the request failed and no reply will come, so the session
+			// is closed and the method gives back null without waiting.
+			if(ril_handle.ToInt64 () < 0)
+			{
+				RIL_Deinitialize (pointer);
+				return null;
+			}
 
 			// Blocks with no timeout until CellDataCallback signals. If the result callback never
 			// fires, this call never returns.
@@ -162,6 +171,12 @@ namespace Smart
 			// Deinitialize only runs after the wait, so the result callback has already delivered
 			// its data before the session closes.
 			RIL_Deinitialize (pointer);
+
+			// An error result brings no tower.
+			if(_towerDetails == null)
+			{
+				return null;
+			}
 
 			CellInfo ret = new CellInfo ();
 
@@ -318,10 +333,14 @@ namespace Smart
 		/// </summary>
 		public static void CellDataCallback (uint dwCode, IntPtr hrCmdID, IntPtr lpData, uint cbData, uint dwParam)
 		{
-			// A fresh object is made for each result, so the fields read back in GetCellInfo come
-			// only from this reply.
-			_towerDetails = new RILCELLTOWERINFO ();
-			Marshal.PtrToStructure (lpData, _towerDetails);
+			// A fresh object is made for each successful result, so the fields read back in
+			// GetCellInfo come only from this reply; any other result leaves null.
+			_towerDetails = null;
+			if(dwCode == RIL_RESULT_OK)
+			{
+				_towerDetails = new RILCELLTOWERINFO ();
+				Marshal.PtrToStructure (lpData, _towerDetails);
+			}
 			waithandle.Set ();
 		}
 	}

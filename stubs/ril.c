@@ -3,7 +3,9 @@
  * It serves only the calls that SmartClass makes. The radio is on while the file
  * celltower.txt is in the current directory, and the tower it serves is read from that file:
  * the 17 whole numbers of the native record after dwSize and dwParams, separated by white
- * space. Replies come through the result callback on a thread of their own.
+ * space. With no number in the file the request fails at once; with fewer than 17 no tower is
+ * found, and the reply is RIL_RESULT_NOCARRIER with no data. Replies come through the result
+ * callback on a thread of their own.
  */
 #include <inttypes.h>
 #include <pthread.h>
@@ -14,7 +16,8 @@
 #define TOWER_FILE "celltower.txt"
 #define TOWER_FIELDS 17
 #define E_FAIL ((intptr_t) (int32_t) 0x80004005)
-#define RESULT_SUCCESS 0
+#define RIL_RESULT_OK 1
+#define RIL_RESULT_NOCARRIER 2
 
 typedef void (*RILRESULTCALLBACK) (uint32_t dwCode, intptr_t hrCmdID, const void *lpData, uint32_t cbData, uint32_t dwParam);
 typedef void (*RILNOTIFYCALLBACK) (uint32_t dwCode, const void *lpData, uint32_t cbData, uint32_t dwParam);
@@ -31,6 +34,7 @@ struct reply
 	RILRESULTCALLBACK result;
 	uint32_t param;
 	intptr_t command;
+	uint32_t code;
 	/* dwSize, dwParams, then the tower's fields */
 	uint32_t record[2 + TOWER_FIELDS];
 };
@@ -39,7 +43,10 @@ static void *answer (void *data)
 {
 	struct reply *reply = data;
 
-	reply->result (RESULT_SUCCESS, reply->command, reply->record, sizeof reply->record, reply->param);
+	if (reply->code == RIL_RESULT_OK)
+		reply->result (reply->code, reply->command, reply->record, sizeof reply->record, reply->param);
+	else
+		reply->result (reply->code, reply->command, NULL, 0, reply->param);
 	free (reply);
 	return NULL;
 }
@@ -74,7 +81,7 @@ intptr_t RIL_GetCellTowerInfo (void *hRil)
 			field++;
 	if (input != NULL)
 		fclose (input);
-	if (field < TOWER_FIELDS)
+	if (field == 0)
 	{
 		free (reply);
 		return E_FAIL;
@@ -82,6 +89,7 @@ intptr_t RIL_GetCellTowerInfo (void *hRil)
 	reply->result = session->result;
 	reply->param = session->param;
 	reply->command = ++session->commands;
+	reply->code = field < TOWER_FIELDS ? RIL_RESULT_NOCARRIER : RIL_RESULT_OK;
 	reply->record[0] = sizeof reply->record;
 	reply->record[1] = (1u << TOWER_FIELDS) - 1;
 	if (pthread_create (&thread, NULL, answer, reply) != 0)

@@ -27,10 +27,21 @@ namespace Smart.Tests
 		}
 
 		[Fact]
-		public async Task GetCellInfoGivesNullAtOnceWithNoRadio ()
+		public async Task GetCellInfoGivesNullAtOnceWithNoRadioOrNoTower ()
 		{
 			File.Delete (TowerFile);
+			await AssertNullAtOnce ();
 
+			// An empty file makes the request fail; a short one gives an error result.
+			File.WriteAllText (TowerFile, "");
+			await AssertNullAtOnce ();
+			File.WriteAllText (TowerFile, "234 15");
+			await AssertNullAtOnce ();
+			File.Delete (TowerFile);
+		}
+
+		static async Task AssertNullAtOnce ()
+		{
 			Task<SmartClass.CellInfo> call = Task.Run (SmartClass.GetCellInfo);
 			Assert.Same (call, await Task.WhenAny (call, Task.Delay (5000)));
 			Assert.Null (await call);
