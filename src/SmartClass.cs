@@ -136,31 +136,31 @@ namespace Smart
 		public static CellInfo GetCellInfo()
 		{
 
-			IntPtr pointer = IntPtr.Zero;
-
 			IntPtr ril_handle = IntPtr.Zero;
 
-			// The real RIL session handle comes back through the out parameter, and it is the
+			IntPtr result = IntPtr.Zero;
+
+			// The RIL session handle comes back through the out parameter, and it is the
 			// value passed to every later RIL call. CellDataCallback is the result callback, and
 			// no notify callback or notification classes are registered.
-			ril_handle = RIL_Initialize (1, CellDataCallback, null, 0, 0, out pointer);
+			result = RIL_Initialize (1, CellDataCallback, null, 0, 0, out ril_handle);
 
 			// RIL_Initialize returns a result code rather than a handle, and any nonzero code
 			// means failure, so the method gives back null without querying or waiting.
-			if(ril_handle != IntPtr.Zero)
+			if(result != IntPtr.Zero)
 			{
 				return null;
 			}
 
 			// The request completes asynchronously, and its data arrives later through
 			// CellDataCallback.
-			ril_handle = RIL_GetCellTowerInfo (pointer);
+			result = RIL_GetCellTowerInfo (ril_handle);
 
 			// A negative code means the request failed and no reply will come, so the session
 			// is closed and the method gives back null without waiting.
-			if(ril_handle.ToInt64 () < 0)
+			if(result.ToInt64 () < 0)
 			{
-				RIL_Deinitialize (pointer);
+				RIL_Deinitialize (ril_handle);
 				return null;
 			}
 
@@ -170,7 +170,7 @@ namespace Smart
 
 			// Deinitialize only runs after the wait, so the result callback has already delivered
 			// its data before the session closes.
-			RIL_Deinitialize (pointer);
+			RIL_Deinitialize (ril_handle);
 
 			// An error result brings no tower.
 			if(_towerDetails == null)
